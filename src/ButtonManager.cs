@@ -168,6 +168,13 @@ public class ButtonManager : MonoBehaviour
 
 	public void snapshotButtonRelease()
 	{
+		if(pressedButton == pauseSnapshotButton && inButton)
+		{
+			UIManager.Inst.screenshot();
+
+			pressedButton = null;
+			inButton = false;
+		}
 	}
 
 	//one button, different menus => different transitions

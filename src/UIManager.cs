@@ -1391,7 +1391,10 @@ public class UIManager : MonoBehaviour {
 	}
 	
 	public void screenshot() {
-		
+		for (int i = 0; i < disableForSS.Length; i++) {
+			disableForSS[i].SetActive(false);
+		}
+		takeScreenshot = true;
 	}
 	
 	
@@ -2014,6 +2017,15 @@ public class UIManager : MonoBehaviour {
 	}
 	
 	void LateUpdate() {
+		// The hidden objects come back on the frame after the capture, with the saved notice.
+		if (afterScreenshot) {
+			for (int i = 0; i < disableForSS.Length; i++) {
+				disableForSS[i].SetActive(true);
+			}
+			sSText.text = "Screenshot saved";
+			sSAnim.Play();
+			afterScreenshot = false;
+		}
 		if (takeScreenshot) {
 			// Numbering starts at 1 and moves to the first unused highriser_N.png, so earlier
 			// shots are never overwritten.
@@ -2027,6 +2039,7 @@ public class UIManager : MonoBehaviour {
 			// image is rendered at screenshotSuperSize times the screen resolution.
 			Application.CaptureScreenshot(saveName, screenshotSuperSize);
 			takeScreenshot = false;
+			afterScreenshot = true;
 		}
 	}
 }
