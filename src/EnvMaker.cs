@@ -606,7 +606,7 @@ public class EnvMaker : MonoBehaviour
 				if(existingHandholds[i].transform.position.y > 100f || (j != i && currentDist < GameFlowManager.Inst.bonusDistance))
 					localWinner = false;
 				else
-					if(currentDist < bestDist)
+					if(j != i && currentDist < bestDist)
 						bestDist = currentDist;
 			}
 			if(localWinner)

@@ -62,7 +62,11 @@ public class GameFlowManager : MonoBehaviour {
 	void OnApplicationPause()
 	{
 		if(gameState == gameStates.playing)
+		{
+			// The state is kept so unpausing returns to it, as the pause button does.
+			pauseState = gameState;
 			gameState = gameStates.paused;
+		}
 	}
 
 	/// <summary>

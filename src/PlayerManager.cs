@@ -1357,7 +1357,7 @@ public class PlayerManager : MonoBehaviour {		// calculations related to player 
 				}
 				if (powerUpParticles.isPaused && !punchDone) {
 					powerUpParticles.Play();
-				} else if (powerUpParticles.isPaused && !punchDone) {
+				} else if (powerUpParticles.isPaused && punchDone) {
 					powerUpParticles.Stop();
 					powerUpParticles.Clear();
 				}

@@ -1339,8 +1339,13 @@ public class StatsManager : MonoBehaviour {
 			break;
 			
 		case 30:
-			result[0] = "Longest Fall";
-			result[1] = string.Empty + convertDist(longestFall);
+			if (longestFall > Mathf.NegativeInfinity) {
+				result[0] = "Longest Fall";
+				result[1] = string.Empty + convertDist(longestFall);
+			}
+			else {
+				result = getDisplayStat();
+			}
 			break;
 			
 		case 31:
