@@ -51,6 +51,8 @@ public class Host
 		scene = Scene.build();
 		EngineHost.report = emit;
 		EngineHost.start();
+		lastState = GameFlowManager.Inst.gameState;
+		emit("state " + lastState);
 	}
 
 	float frameTime { get { return 1f / (Application.targetFrameRate > 0 ? Application.targetFrameRate : 30); } }

@@ -283,7 +283,7 @@ public class Scene
 		player.slowmoSpeed = 0.3f;
 		player.punchOffsetY = -0.5f;
 		player.startPosition = new Vector3(0f, 0f, -6.5f);
-		player.passBonus = true;
+		player.passBonus = false;
 		player.deathBelow = -10f;
 		player.forceStrength = new Vector3(15f, 1.1f, 0f);
 		player.forceLoss = 2f;
