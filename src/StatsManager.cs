@@ -831,10 +831,18 @@ public class StatsManager : MonoBehaviour {
 		// This block pads to 2 tokens when there has never been an unconscious run.
 		if (unconsciousness > 0) {
 
-			theStats += Mathf.RoundToInt(longestUnconsciousTime * timeRounding) + " ";
+			if (longestUnconsciousTime != Mathf.NegativeInfinity) {
+				theStats += Mathf.RoundToInt(longestUnconsciousTime * timeRounding) + " ";
+			}
+			else {
+				theStats += "-1 ";
+			}
 
 			if (shortestUnconsciousTime != Mathf.Infinity) {
 				theStats += Mathf.RoundToInt(shortestUnconsciousTime * timeRounding) + " ";
+			}
+			else {
+				theStats += "-1 ";
 			}
 
 		}
@@ -927,10 +935,12 @@ public class StatsManager : MonoBehaviour {
 	/// </summary>
 	string convertTime(float thisTime) {
 		
-		int theseHours = Mathf.FloorToInt(thisTime / 3600);
-		int theseMins = Mathf.FloorToInt((thisTime - theseHours * 3600) / 60);
-		int theseSecs = Mathf.FloorToInt(thisTime - theseHours * 3600 - theseMins * 60);
-		int theseTenths = Mathf.FloorToInt((thisTime - Mathf.FloorToInt(thisTime))* 10);
+		// Whole tenths first: a float such as 5.7 is held as 5.6999998, which would floor to 5.6.
+		int allTenths = Mathf.RoundToInt(thisTime * 10);
+		int theseHours = allTenths / 36000;
+		int theseMins = (allTenths / 600) % 60;
+		int theseSecs = (allTenths / 10) % 60;
+		int theseTenths = allTenths % 10;
 		
 		string timeString = string.Empty;
 		string minsString = string.Empty + theseMins;

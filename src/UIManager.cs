@@ -1691,7 +1691,7 @@ public class UIManager : MonoBehaviour {
 					hasBonusImg.enabled = false;
 				}
 				//update top display
-				if (topStatActive) {
+				if (topStatActive && !MapManager.Inst.pendingWin && !MapManager.Inst.pendingLoss) {
 					if (!printedStat[1]) {
 						printTopStat(1);
 					}
