@@ -164,11 +164,13 @@ public class Host
 	/// </summary>
 	public void tap(string name)
 	{
-		if (menuButtons.TryGetValue(name, out var press))
+		var button = scene.buttons[name];
+		if (!reaches(button))
+			emit(name + " is covered");
+		else if (menuButtons.TryGetValue(name, out var press))
 			press();
 		else
 		{
-			var button = scene.buttons[name];
 			Input.setMouse(button.transform.position, false);
 			ButtonManager.Inst.getButtonPress(button);
 			frame();
@@ -184,6 +186,11 @@ public class Host
 	public void drag(string bar, float x)
 	{
 		var go = scene.bars[bar];
+		if (!reaches(go))
+		{
+			emit(bar + " is covered");
+			return;
+		}
 		Input.setMouse(new Vector3(x, go.transform.position.y, 0f), false);
 		ButtonManager.Inst.getButtonPress(go);
 		frame();
@@ -220,6 +227,24 @@ public class Host
 			EngineHost.sendMessage(joint.gameObject, "OnTriggerEnter", other);
 		}
 		frame();
+	}
+
+	/// <summary>
+	/// As the engine's UI raycast: a press at the element's centre goes to the topmost visible
+	/// image there, the last drawn of the enabled canvases in their order.
+	/// </summary>
+	bool reaches(GameObject element)
+	{
+		Vector3 point = element.transform.position;
+		Image top = null;
+		foreach (var canvas in scene.canvases.Where(c => c.enabled))
+			foreach (var img in canvas.GetComponentsInChildren<Image>())
+				if (visible(img) && ((RectTransform)img.transform).rect.Contains(img.transform.InverseTransformPoint(point)))
+					top = img;
+		for (Transform t = top == null ? null : top.transform; t != null; t = t.parent)
+			if (t.gameObject == element)
+				return true;
+		return false;
 	}
 
 	static bool visible(Behaviour b)

@@ -684,7 +684,7 @@ public class Scene
 		ui.optionsButton = button("optionsButton", "options", ui.mainUI, w - 80f, 80f, 120f, 120f);
 
 		ui.optionsUI = canvas("optionsUI");
-		ui.optionsOvrImg = image("optionsOverlay", ui.optionsUI, w / 2, h / 2, w, h);
+		ui.optionsOvrImg = image("optionsOverlay", ui.optionsUI, w / 2, h / 2 + 200f, w, h - 400f);
 		ui.leftBG = (RectTransform)element("leftBG", ui.optionsUI, w * 0.3f, h / 2, w * 0.6f, h * 0.6f).transform;
 		ui.freeHL = button("freeMode", "free", ui.optionsUI, w * 0.3f, h - 300f);
 		ui.challengeHL = button("challengeMode", "challenge", ui.optionsUI, w * 0.7f, h - 300f);
@@ -767,13 +767,14 @@ public class Scene
 
 		ui.pauseUI = canvas("pauseUI");
 		buttonManager.pauseAnim = anim(ui.pauseUI.gameObject, ("pauseIn", 0.4f));
+		image("pauseBackdrop", ui.pauseUI, w / 2, h / 2, w, h);
 		var pauseMenu = element("pauseMenu", ui.pauseUI, w / 2, h / 2, w, h);
 		var resume = button("resumeButton", "resume", pauseMenu.transform, w / 2, h / 2 + 150f, 300f, 100f);
 		buttonManager.unPauseButtons = new[] { resume.gameObject };
 		buttonManager.pauseSnapshotButton = button("snapshotButton", "snapshot", pauseMenu.transform, w / 2, h / 2, 300f, 100f).gameObject;
 		var exit = button("exitButton", "exit", pauseMenu.transform, w / 2, h / 2 - 150f, 300f, 100f);
 		buttonManager.pauseExitButton = exit.gameObject;
-		ui.exitImg = exit;
+		ui.exitImg = image("exitIcon", exit.transform, w / 2, h / 2 - 150f, 60f, 60f);
 		ui.beginNUF = image("beginHelp", ui.pauseUI, w / 2, h * 0.75f, w * 0.8f, 200f);
 		ui.bonusNUF = image("boostHelp", ui.pauseUI, w / 2, h * 0.75f, w * 0.8f, 200f);
 		ui.oxygenNUF = image("oxygenHelp", ui.pauseUI, w / 2, h * 0.75f, w * 0.8f, 200f);
