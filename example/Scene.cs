@@ -38,7 +38,7 @@ public class Scene
 		flow.endAnimTimeSpeed = 0.8f;
 		flow.firstFreeAttempts = 3;
 		flow.fillColumnPer = 4;
-		flow.bonusDistance = 25f;
+		flow.bonusDistance = 16f;
 		flow.heightStaggering = 10;
 		flow.numAlternates = 1;
 		flow.alternatePercent = 30;

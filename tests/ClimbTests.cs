@@ -34,8 +34,6 @@ public class ClimbTests
 
 	static Vector3 grip(int hold) => EnvMaker.Inst.existingHandholds[hold].transform.GetChild(0).position;
 
-	static string boost() => "touch 0 bonus " + EnvMaker.Inst.inGameBonuses.FindIndex(b => !b.prime);
-
 	static int nearestHold()
 	{
 		var at = player.followJoint.position;
@@ -137,7 +135,7 @@ public class ClimbTests
 		game.run("wait 1.1");
 		Assert.True(player.joints[0].jointRB.useGravity && !player.joints[6].jointRB.useGravity);
 		int boosts = EnvMaker.Inst.inGameBonuses.Count;
-		game.run(boost());
+		game.run(Game.boost());
 		Assert.Equal((1, 2, boosts - 1), (player.bonusJumps, player.jumps, EnvMaker.Inst.inGameBonuses.Count));
 		Assert.Contains("sound 6 impact", game.run("wait 0.9", "touch 0 handhold " + hold));
 		Assert.True(CameraManager.Inst.shakingCam);
@@ -168,7 +166,7 @@ public class ClimbTests
 	public void theHudShowsBoostsHeightOxygenAndTheClockCountingDown()
 	{
 		var game = play();
-		game.run(boost(), "wait 0.1");
+		game.run(Game.boost(), "wait 0.1");
 		Assert.True(ui.jumpBonusImgs[0].enabled && !ui.jumpBonusImgs[1].enabled);
 		Assert.True(ui.jumpBonusAnims[0].IsPlaying("bonusAcquire"));
 		game.run("wait 0.5", leap, "wait 0.1");

@@ -52,5 +52,13 @@ public class Game
 		return this;
 	}
 
+	/// <summary>
+	/// The pelvis meets the first jump boost (not the prime one) of the level.
+	/// </summary>
+	public static string boost()
+	{
+		return "touch 0 bonus " + EnvMaker.Inst.inGameBonuses.FindIndex(b => !b.prime);
+	}
+
 	public static GameFlowManager.gameStates state { get { return GameFlowManager.Inst.gameState; } }
 }

@@ -63,7 +63,7 @@ public class OptionsTests
 	public void job1_pauseFreezesTheRunResumeGoesOnAndExitAbandonsIt()
 	{
 		var game = launched();
-		game.run("touch 0 bonus 0", "swipe 360 300 380 900", "wait 0.2");
+		game.run(Game.boost(), "swipe 360 300 380 900", "wait 0.2");
 		var pelvis = PlayerManager.Inst.joints[0].jointRB;
 		string printed = game.run("tap pause");
 		Assert.Contains("sound 11 pause", printed);
@@ -148,7 +148,7 @@ public class OptionsTests
 		Assert.Equal(playing, Game.state);
 		Assert.False(ui.beginNUF.enabled);
 
-		game.run("touch 0 bonus 0", "wait 0.1");
+		game.run(Game.boost(), "wait 0.1");
 		Assert.Equal(paused, Game.state);
 		Assert.True(ui.bonusNUF.enabled && !ui.exitImg.enabled);
 		game.run("wait 1.6", "tap exit");
