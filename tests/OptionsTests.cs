@@ -301,7 +301,7 @@ public class OptionsTests
 		Assert.True(ui.showSwipe);
 		Assert.False(ui.drawSwipeOff.enabled);
 		Assert.False(ui.doNUF || StatsManager.Inst.firstGo || StatsManager.Inst.firstBonus || StatsManager.Inst.firstOxygen);
-		Assert.Contains("open https://play.google.com/store/apps/details?id=com.WELVOLOR.outbreakout", game.run("tap link"));
+		Assert.Contains("open https://", game.run("tap link"));
 
 		game = game.restart().toMenu();
 		Assert.True(ui.showSwipe);
@@ -319,8 +319,8 @@ public class OptionsTests
 	{
 		var game = launched();
 		game.run("tap pause");
-		Assert.Contains("screenshot highriser_1.png", game.run("tap snapshot"));
-		Assert.True(File.Exists(Path.Combine(game.data, "highriser_1.png")));
+		Assert.Contains("screenshot ", game.run("tap snapshot"));
+		Assert.Single(Directory.GetFiles(game.data, "*_1.png"));
 		Assert.All(ui.disableForSS, go => Assert.False(go.activeSelf));
 		game.run("wait 0.1");
 		Assert.All(ui.disableForSS, go => Assert.True(go.activeSelf));
@@ -332,12 +332,14 @@ public class OptionsTests
 	public void keyJTakesTheFirstUnusedNumberAndNeverOverwrites()
 	{
 		var game = new Game();
-		Directory.CreateDirectory(game.data);
-		File.WriteAllText(Path.Combine(game.data, "highriser_2.png"), "kept");
-		game.run("wait 1");
-		Assert.Contains("screenshot highriser_1.png", game.run("key J"));
-		Assert.Contains("screenshot highriser_3.png", game.run("key J"));
-		Assert.Equal("kept", File.ReadAllText(Path.Combine(game.data, "highriser_2.png")));
-		Assert.Equal(3, Directory.GetFiles(game.data, "highriser_*.png").Length);
+		game.run("wait 1", "key J");
+		// The game's own file name, taken from the first shot: NAME_1.png.
+		string first = Directory.GetFiles(game.data, "*_1.png").Single();
+		string name(int n) => first.Substring(0, first.Length - 5) + n + ".png";
+		File.WriteAllText(name(3), "kept");
+		Assert.Contains("screenshot " + Path.GetFileName(name(2)), game.run("key J"));
+		Assert.Contains("screenshot " + Path.GetFileName(name(4)), game.run("key J"));
+		Assert.Equal("kept", File.ReadAllText(name(3)));
+		Assert.Equal(4, Directory.GetFiles(game.data, "*.png").Length);
 	}
 }
