@@ -159,19 +159,20 @@ public class Host
 	}
 
 	/// <summary>
-	/// A menu button calls its press handler; a pause-screen button is pressed with the pointer
-	/// over it, then released and let go, as the scene's event triggers would do.
+	/// The pointer comes over the button for a frame. A menu button then calls its press handler;
+	/// a pause-screen button is pressed, released and let go, as the scene's event triggers would.
 	/// </summary>
 	public void tap(string name)
 	{
 		var button = scene.buttons[name];
+		Input.setMouse(button.transform.position, false);
+		frame();
 		if (!reaches(button))
 			emit(name + " is covered");
 		else if (menuButtons.TryGetValue(name, out var press))
 			press();
 		else
 		{
-			Input.setMouse(button.transform.position, false);
 			ButtonManager.Inst.getButtonPress(button);
 			frame();
 			pauseButtons[name]();
