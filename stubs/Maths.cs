@@ -79,7 +79,6 @@ namespace UnityEngine {
 		public static Vector3 Cross (Vector3 a, Vector3 b) {
 			return new Vector3(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 		}
-		public static float Distance (Vector3 a, Vector3 b) { return (a - b).magnitude; }
 		public static Vector3 Scale (Vector3 a, Vector3 b) { return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z); }
 
 		public override bool Equals (object o) { return o is Vector3 v && x.Equals(v.x) && y.Equals(v.y) && z.Equals(v.z); }
@@ -246,7 +245,6 @@ namespace UnityEngine {
 		public const float Rad2Deg = 180f / PI;
 		public const float Infinity = float.PositiveInfinity;
 		public const float NegativeInfinity = float.NegativeInfinity;
-		public static readonly float Epsilon = float.Epsilon;
 
 		public static float Sin (float f) { return MathF.Sin(f); }
 		public static float Cos (float f) { return MathF.Cos(f); }
@@ -259,8 +257,6 @@ namespace UnityEngine {
 		public static int Min (int a, int b) { return a < b ? a : b; }
 		public static float Max (float a, float b) { return a > b ? a : b; }
 		public static int Max (int a, int b) { return a > b ? a : b; }
-		public static float Floor (float f) { return MathF.Floor(f); }
-		public static float Round (float f) { return MathF.Round(f, MidpointRounding.ToEven); }
 		public static int FloorToInt (float f) { return (int)MathF.Floor(f); }
 		public static int CeilToInt (float f) { return (int)MathF.Ceiling(f); }
 		public static int RoundToInt (float f) { return (int)MathF.Round(f, MidpointRounding.ToEven); }
@@ -275,10 +271,6 @@ namespace UnityEngine {
 				return target;
 			return current + (target > current ? maxDelta : -maxDelta);
 		}
-
-		public static bool Approximately (float a, float b) {
-			return MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), Epsilon * 8f);
-		}
 	}
 
 	public struct Color {
@@ -289,12 +281,6 @@ namespace UnityEngine {
 
 		public static Color black { get { return new Color(0f, 0f, 0f, 1f); } }
 		public static Color white { get { return new Color(1f, 1f, 1f, 1f); } }
-		public static Color clear { get { return new Color(0f, 0f, 0f, 0f); } }
-		public static Color grey { get { return new Color(0.5f, 0.5f, 0.5f, 1f); } }
-		public static Color gray { get { return grey; } }
-		public static Color red { get { return new Color(1f, 0f, 0f, 1f); } }
-		public static Color green { get { return new Color(0f, 1f, 0f, 1f); } }
-		public static Color blue { get { return new Color(0f, 0f, 1f, 1f); } }
 
 		public static bool operator == (Color c, Color d) {
 			float dr = c.r - d.r, dg = c.g - d.g, db = c.b - d.b, da = c.a - d.a;
@@ -318,8 +304,6 @@ namespace UnityEngine {
 		public float yMin { get { return y; } }
 		public float xMax { get { return x + width; } }
 		public float yMax { get { return y + height; } }
-		public Vector2 center { get { return new Vector2(x + width / 2f, y + height / 2f); } }
-		public Vector2 size { get { return new Vector2(width, height); } }
 
 		public bool Contains (Vector2 p) {
 			float x0 = Math.Min(xMin, xMax), x1 = Math.Max(xMin, xMax);
