@@ -103,7 +103,7 @@ namespace UnityEngine
 				{
 					if (f.IsNotSerialized || f.IsInitOnly)
 						continue;
-					if (!engineType && !f.IsPublic && f.GetCustomAttribute<SerializeField>() == null)
+					if (!engineType && !f.IsPublic)
 						continue;
 					f.SetValue(to, cloneValue(f.GetValue(from), map));
 				}
@@ -154,11 +154,6 @@ namespace UnityEngine
 		{
 			destroyed = true;
 		}
-	}
-
-	[AttributeUsage(AttributeTargets.Field)]
-	public class SerializeField : Attribute
-	{
 	}
 
 	[AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]

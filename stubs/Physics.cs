@@ -28,7 +28,6 @@ namespace UnityEngine
 	{
 		public Vector3 velocity;
 		public Vector3 angularVelocity;
-		public float mass = 1f;
 		public bool isKinematic;
 		public bool useGravity = true;
 		public RigidbodyConstraints constraints;
@@ -48,7 +47,7 @@ namespace UnityEngine
 		{
 			if (isKinematic)
 				return;
-			velocity += mode == ForceMode.Impulse ? force / mass : force * (Time.fixedDeltaTime / mass);
+			velocity += mode == ForceMode.Impulse ? force : force * Time.fixedDeltaTime;
 		}
 
 		/// <summary>
@@ -83,7 +82,6 @@ namespace UnityEngine
 	{
 		public Vector3 center;
 		public float height;
-		public float radius = 0.5f;
 	}
 
 	public struct ContactPoint
@@ -190,7 +188,6 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public float fieldOfView = 60f;
-		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
 
 		float tanHalf { get { return Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
