@@ -277,8 +277,6 @@ public class Scene
 		add<AnimationReceiver>(player.playerModel.gameObject);
 		player.ragRecoverClip = new AnimationClip { name = "recoverFromRagdoll" };
 		player.punchSpeed = 8f;
-		player.recordTickMax = 10;
-		player.recordPoseWait = 0.5f;
 		player.slowmoPercent = 20;
 		player.slowmoSpeed = 0.3f;
 		player.punchOffsetY = -0.5f;
@@ -297,7 +295,6 @@ public class Scene
 		player.releaseTime = 0.2f;
 		player.grabForceLoss = 4f;
 		player.armExtension = 1f;
-		player.legExtension = 1.5f;
 		player.descentVelocity = 3f;
 		player.fallTimePreScreamMin = 0.5f;
 		player.fallTimePreScreamMax = 1.5f;
@@ -330,7 +327,6 @@ public class Scene
 			go.layer = 13;
 			var joint = add<JointInfo>(go);
 			joint.bodyPartID = i;
-			joint.collidableLayer = 1 << 14;
 			joint.grabableLayer = 1 << holdLayer;
 			joint.winLayer = 1 << winLayer;
 			joint.bonusLayer = 1 << bonusLayer;
@@ -341,7 +337,6 @@ public class Scene
 			add<MeshFilter>(go).sharedMesh = boxMesh;
 			add<MeshCollider>(go).sharedMesh = boxMesh;
 			joint.shakeOnImpact = i <= 3;
-			joint.pathName = jointNames[i];
 			int grab = i == 6 ? 1 : i == 9 ? 2 : i == 12 ? 3 : i == 15 ? 4 : 0;
 			joint.useGrab = grab != 0;
 			joint.grabID = grab;
@@ -474,9 +469,6 @@ public class Scene
 		env.stormLight = add<Light>(child("stormLight", world, Vector3.zero));
 		env.stormLight.enabled = false;
 		env.stormLightAnim = anim(env.stormLight.gameObject, ("stormLightFade", 1f));
-		env.inGameBonuses = new List<EnvMaker.bonusData>();
-		env.existingHandholds = new List<GameObject>();
-		env.grabbedPlatforms = new List<int>();
 	}
 
 	EnvMaker.towerSectionClass section(Transform world, string name, int frequency, int ignore, bool bottom, bool middle, bool top, bool notBase)
@@ -507,7 +499,6 @@ public class Scene
 		map.turbulence = 0.1f;
 		map.offsetHeight = 0.05f;
 		map.outgrowth = 2;
-		map.radialOut = 2;
 		mapCamera = map.mapCamera = add<Camera>(child("mapCamera", world, new Vector3(0f, 10f, -7f)));
 		mapCamera.transform.localRotation = Quaternion.Euler(55f, 0f, 0f);
 		map.mapCamXform = mapCamera.transform;
