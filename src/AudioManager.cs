@@ -289,11 +289,11 @@ public class AudioManager : MonoBehaviour
 				{
 					for (int i = 0; i < audioMix.Length; i++)
 					{
-						// Resumes everything except the clip of priority sound 12, which is left
-						// alone.
-						if(audioMix[i].source.clip != prioritySounds[12].clip)
+						// Resumes only what the pause paused; the clip of priority sound 11 played on
+						// through it.
+						if(audioMix[i].source.clip != prioritySounds[11].clip)
 						{
-							audioMix[i].source.Play();
+							audioMix[i].source.UnPause();
 						}
 					}
 

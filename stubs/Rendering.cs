@@ -254,6 +254,12 @@ namespace UnityEngine
 			}
 		}
 
+		public void UnPause()
+		{
+			if (paused)
+				Play();
+		}
+
 		internal void advance(float dt)
 		{
 			if (!isPlaying)

@@ -84,6 +84,8 @@ public class OptionsTests
 
 		printed = game.run("tap resume");
 		Assert.Contains("sound 12 unpause", printed);
+		// Only what the pause paused goes on: the pause sound is not started again.
+		Assert.DoesNotContain("sound 11 pause", printed);
 		Assert.Equal(playing, Game.state);
 		Assert.True(pelvis.position.y > at.y && Mathf.Abs(pelvis.velocity.y - moving.y) < 1f, pelvis.velocity.ToString());
 		Assert.Equal(1f, ui.jumpBonusAnims[0]["bonusAcquire"].speed);
