@@ -874,6 +874,7 @@ public class EnvMaker : MonoBehaviour
 						stormLightAnim["stormLightFade"].speed = 1;
 					alienTorsoAnim.speed = 1f;
 					alienHeadAnim.speed = 1f;
+					burstRingAnim["burstRing"].speed = 1f;
 					envPaused = false;
 				}
 			}

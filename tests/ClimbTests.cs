@@ -219,13 +219,15 @@ public class ClimbTests
 	{
 		var game = play();
 		string site = MapManager.Inst.currentName;
-		game.run(leap, "wait 0.5", "touch 6 handhold " + nearestHold(), leap, "wait 0.3", "touch 0 win");
+		game.run(leap, "wait 0.5", "touch 6 handhold " + nearestHold(), "tap pause", "tap resume", leap, "wait 0.3", "touch 0 win");
 		Assert.Equal((GameFlowManager.gameStates.winning, 1), (Game.state, stats.gamesWon));
 		game.run("wait 1.5");
 		Assert.True(player.punchPrepped && player.punchDone);
 		Assert.Contains(EnvMaker.Inst.removeableTeeth, t => !t.enabled);
 		var seen = ticker(game, 14);
 		inOrder(game, "sound 34", "sound 35", "sound 36", "state mainMenu", "sound 25 tile won");
+		// The burst ring ran out after the punch, though a pause had stopped the world before.
+		Assert.False(EnvMaker.Inst.burstRing.enabled);
 		string shown = game.run("show");
 		Assert.Contains("tile 0 ring 0/0: won available", shown);
 		Assert.Contains("tile 1 ring 1/0: none available", shown);
