@@ -201,18 +201,20 @@ public class EnvMaker : MonoBehaviour
 				for(int a = 0; a < allAnims.Length; a++)
 					envAnims.Add(allAnims[a]);
 			
-				// The platform grid has three rows per section (l * 3, +1, +2), so these marks
-				// assume towerSectionHeight equals 3; any other height misaligns the blocked rows
-				// with the section.
+				// The platform grid has one row per unit of height, so a section covers the rows
+				// from firstRow to lastRow; the marks block its bottom, middle and top rows (all
+				// three rows when towerSectionHeight is 3).
+				int firstRow = Mathf.FloorToInt(l * towerSectionHeight);
+				int lastRow = Mathf.FloorToInt((l + 1) * towerSectionHeight) - 1;
 				if(towerSections[nextObj].noPlatformsBottom)
 					for(int j = 0; j < 20; j++)
-						envBlock[j, l * 3] = true;
+						envBlock[j, firstRow] = true;
 				if(towerSections[nextObj].noPlatformsMiddle)
 					for(int j = 0; j < 20; j++)
-						envBlock[j, l * 3 + 1] = true;
+						envBlock[j, (firstRow + lastRow) / 2] = true;
 				if(towerSections[nextObj].noPlatformsTop)
 					for(int j = 0; j < 20; j++)
-						envBlock[j, l * 3 + 2] = true;
+						envBlock[j, lastRow] = true;
 			}
 		}
 		towerTop.position = new Vector3(0f, towerHeightActual, 0f);
