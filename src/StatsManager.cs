@@ -1890,7 +1890,7 @@ public class StatsManager : MonoBehaviour {
 			}
 			
 			// average jumps in a win
-			avgJumpsWin = Mathf.RoundToInt( avgJumpsWin + ( runJumps - avgJumpsWin ) / gamesWon );
+			avgJumpsWin = Mathf.RoundToInt( avgJumpsWin + ( runJumps - avgJumpsWin ) / (float)gamesWon );
 			
 			// stats when Distance Fallen is being tracked
 			if (!noStatForFallDists) {
@@ -1944,7 +1944,7 @@ public class StatsManager : MonoBehaviour {
 			}
 			
 			// average jumps in a loss
-			avgJumpsLoss = Mathf.RoundToInt( avgJumpsLoss + ( runJumps - avgJumpsLoss ) / gamesLost );
+			avgJumpsLoss = Mathf.RoundToInt( avgJumpsLoss + ( runJumps - avgJumpsLoss ) / (float)gamesLost );
 			
 			// (if fall distance is being counted as a stat)
 			if (!noStatForFallDists) {
@@ -1964,7 +1964,9 @@ public class StatsManager : MonoBehaviour {
 			unconsciousness++;
 			
 			// lost via unconsciousness
-			gamesLostUnconscious++;
+			if (endState == 1 || endState == 5) {
+				gamesLostUnconscious++;
+			}
 			
 			// total unconscious time
 			totalUnconsciousTime += runUnconTime;

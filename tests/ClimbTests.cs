@@ -300,6 +300,20 @@ public class ClimbTests
 		Assert.Equal(("Blocks Attempted", "1"), (ui.statNameTs[4].text, ui.statValueTs[4].text.Trim()));
 	}
 
+	[Fact]
+	public void jumpAveragesKeepTheMeanAndOnlyALossCountsAsLostToUnconsciousness()
+	{
+		new Game().toMenu();
+		foreach (int jumps in new[] { 1, 2, 3 })
+		{
+			(stats.runJumps, stats.runUnconTime, stats.runTime) = (jumps, 1f, 10f);
+			stats.gameWrapup(0);
+			stats.gameWrapup(1);
+		}
+		Assert.Equal((2, 2), (stats.avgJumpsWin, stats.avgJumpsLoss));
+		Assert.Equal((3, 6), (stats.gamesLostUnconscious, stats.unconsciousness));
+	}
+
 	// The stats line up to firstTileAttempts; the three help flags and bonusJumps follow.
 	static readonly string[] lineFields = ("gamesStarted gamesPlayed gamesFinished gamesAbandoned gamesWon gamesLost redos launches "
 		+ "playedTime grabs heavyImpacts jumps unconsciousness bonusCollected bonusUsed grabbedPlatforms ungrabbedPlatforms "
