@@ -1742,6 +1742,7 @@ public class MapManager : MonoBehaviour
 		sideMesh.uv = meshUVs;
 		sideMesh.RecalculateNormals();
 		sideMesh.RecalculateBounds();
+		Destroy(hexSurround.GetComponent<MeshFilter>().sharedMesh);
 		hexSurround.GetComponent<MeshFilter>().sharedMesh = sideMesh;
 	}
 	void castInputRay()

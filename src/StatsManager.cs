@@ -953,7 +953,7 @@ public class StatsManager : MonoBehaviour {
 			}
 		}
 		
-		if (theseMins > 0) {
+		if (theseMins > 0 || theseHours > 0) {
 			timeString += minsString + "m";
 			if (theseSecs < 10) {
 				secsString = "0" + theseSecs;

@@ -1369,7 +1369,7 @@ public class UIManager : MonoBehaviour {
 				jumpBonusAnims[i].Stop();
 				jumpBonusImgs[i].transform.localEulerAngles = Vector3.zero;
 			}
-			else if (i > jumpBonuses && !jumpBonusAnims[i].isPlaying) {
+			else if (i >= jumpBonuses && !jumpBonusAnims[i].isPlaying) {
 				jumpBonusImgs[i].enabled = false;
 			}
 		}
