@@ -41,7 +41,7 @@ public class InputManager : MonoBehaviour {
 		{		
 			// Position is normalised to 0..1 of screen size, so thresholds do not depend on
 			// resolution.
-			touchPosition = new Vector2((float)Input.mousePosition.x/(float)Screen.width, (float)Input.mousePosition.y/(float)Screen.height);
+			touchPosition = new Vector2(Input.mousePosition.x/(float)Screen.width, Input.mousePosition.y/(float)Screen.height);
 
 			if(touchPosition.y <= 1.0f && touchPosition.y >= 0f && touchPosition.x <= 1.0f && touchPosition.x >= 0f)
 			{
@@ -56,7 +56,7 @@ public class InputManager : MonoBehaviour {
 		{		
 			if(getSwipe == true)
 			{
-				touchPosition = new Vector2((float)Input.mousePosition.x/(float)Screen.width, (float)Input.mousePosition.y/(float)Screen.height);
+				touchPosition = new Vector2(Input.mousePosition.x/(float)Screen.width, Input.mousePosition.y/(float)Screen.height);
 
 				//if off the screen= done
 				if(touchPosition.x < 0f || touchPosition.x > 1.0f || touchPosition.y < 0f || touchPosition.y > 1.0f || onUI)
@@ -98,7 +98,7 @@ public class InputManager : MonoBehaviour {
 			if(getSwipe == true)
 			{
 				//getcurrent position (just to be sure of it)
-				touchPosition = new Vector2((float)Input.mousePosition.x/(float)Screen.width, (float)Input.mousePosition.y/(float)Screen.height);
+				touchPosition = new Vector2(Input.mousePosition.x/(float)Screen.width, Input.mousePosition.y/(float)Screen.height);
 
 				if(touchPosition.y <= 1.0f && touchPosition.y >= 0f && touchPosition.x <= 1.0f && touchPosition.x >= 0f)
 				{

@@ -572,8 +572,7 @@ public class StatsManager : MonoBehaviour {
 
 					// Flags are stored as 0 or 1. Any non-zero value other than -1 reads as true.
 					case 70:
-						int temp0 = thisNum;
-						if (temp0 == 0) {
+						if (thisNum == 0) {
 							firstGo = false;
 						}
 						else {
@@ -582,8 +581,7 @@ public class StatsManager : MonoBehaviour {
 						break;
 
 					case 71:
-						int temp1 = thisNum;
-						if (temp1 == 0) {
+						if (thisNum == 0) {
 							firstBonus = false;
 						}
 						else {
@@ -592,8 +590,7 @@ public class StatsManager : MonoBehaviour {
 						break;
 
 					case 72:
-						int temp2 = thisNum;
-						if (temp2 == 0) {
+						if (thisNum == 0) {
 							firstOxygen = false;
 						}
 						else {
@@ -977,16 +974,12 @@ public class StatsManager : MonoBehaviour {
 		if (thisDist >= 10000f) {
 			outputDist = Mathf.RoundToInt(thisDist);
 		} else if (thisDist >= 1000f) {
-			int temp = Mathf.RoundToInt(thisDist * 10);
-			outputDist = temp / 10f;
+			outputDist = Mathf.RoundToInt(thisDist * 10) / 10f;
 		} else {
-			int temp = Mathf.RoundToInt(thisDist * 100);
-			outputDist = temp / 100f;
+			outputDist = Mathf.RoundToInt(thisDist * 100) / 100f;
 		}
 		
-		string thisString = outputDist + "M";
-		
-		return thisString;
+		return outputDist + "M";
 	}
 
 	/// <summary>
@@ -1255,13 +1248,13 @@ public class StatsManager : MonoBehaviour {
 			
 		case 17:
 			result[0] = "Total Distance Climbed";
-			result[1] = string.Empty + convertDist(distanceClimbed);
+			result[1] = convertDist(distanceClimbed);
 			break;
 			
 		case 18:
 			if (mostDistanceClimbed > Mathf.NegativeInfinity) {
 				result[0] = "Most Distance Climbed In One Attempt";
-				result[1] = string.Empty + convertDist(mostDistanceClimbed);
+				result[1] = convertDist(mostDistanceClimbed);
 			}
 			else {
 				result = getDisplayStat();
@@ -1271,7 +1264,7 @@ public class StatsManager : MonoBehaviour {
 		case 19:
 			if (avgDistanceClimbed > 0f) {
 				result[0] = "Average Distance Climbed Per Attempt";
-				result[1] = string.Empty + convertDist(avgDistanceClimbed);
+				result[1] = convertDist(avgDistanceClimbed);
 			}
 			else {
 				result = getDisplayStat();
@@ -1280,13 +1273,13 @@ public class StatsManager : MonoBehaviour {
 			
 		case 20:
 			result[0] = "Total Distance Fallen";
-			result[1] = string.Empty + convertDist(distanceFallen);
+			result[1] = convertDist(distanceFallen);
 			break;
 			
 		case 21:
 			if (mostDistanceFallen > Mathf.NegativeInfinity) {
 				result[0] = "Most Distance Fallen In One Attempt";
-				result[1] = string.Empty + convertDist(mostDistanceFallen);
+				result[1] = convertDist(mostDistanceFallen);
 			}
 			else {
 				result = getDisplayStat();
@@ -1296,7 +1289,7 @@ public class StatsManager : MonoBehaviour {
 		case 22:
 			if (avgDistanceFallen > 0f) {
 				result[0] = "Average Distance Fallen Per Attempt";
-				result[1] = string.Empty + convertDist(avgDistanceFallen);
+				result[1] = convertDist(avgDistanceFallen);
 			}
 			else {
 				result = getDisplayStat();
@@ -1305,13 +1298,13 @@ public class StatsManager : MonoBehaviour {
 			
 		case 23:
 			result[0] = "Total Orbital Distance";
-			result[1] = string.Empty + convertDist(distanceHorizontal);
+			result[1] = convertDist(distanceHorizontal);
 			break;
 			
 		case 24:
 			if (mostDistanceHorizontal > Mathf.NegativeInfinity) {
 				result[0] = "Most Orbital Distance In One Attempt";
-				result[1] = string.Empty + convertDist(mostDistanceHorizontal);
+				result[1] = convertDist(mostDistanceHorizontal);
 			}
 			else {
 				result = getDisplayStat();
@@ -1321,7 +1314,7 @@ public class StatsManager : MonoBehaviour {
 		case 25:
 			if (avgDistanceHorizontal > 0f) {
 				result[0] = "Average Orbital Distance Per Attempt";
-				result[1] = string.Empty + convertDist(avgDistanceHorizontal);
+				result[1] = convertDist(avgDistanceHorizontal);
 			}
 			else {
 				result = getDisplayStat();
@@ -1330,12 +1323,12 @@ public class StatsManager : MonoBehaviour {
 			
 		case 26:
 			result[0] = "Total Orbital Distance Left";
-			result[1] = string.Empty + convertDist(distanceLeft);
+			result[1] = convertDist(distanceLeft);
 			break;
 			
 		case 27:
 			result[0] = "Total Orbital Distance Right";
-			result[1] = string.Empty + convertDist(distanceRight);
+			result[1] = convertDist(distanceRight);
 			break;
 			
 		case 28:
@@ -1351,7 +1344,7 @@ public class StatsManager : MonoBehaviour {
 		case 30:
 			if (longestFall > Mathf.NegativeInfinity) {
 				result[0] = "Longest Fall";
-				result[1] = string.Empty + convertDist(longestFall);
+				result[1] = convertDist(longestFall);
 			}
 			else {
 				result = getDisplayStat();
