@@ -6,7 +6,6 @@ public class CameraManager : MonoBehaviour
 {
 	//Because this manager is a unique instance within a scene - a static camera manager object is declared
 	public static CameraManager Inst;
-	//New for level 10
 	public bool launched;
 
 	//For creating the height, orbit, and zoom movements attached to the camera
@@ -15,7 +14,7 @@ public class CameraManager : MonoBehaviour
 	public Transform cameraZoom;
 	//Used to simulate the external factors adding bobbing eeffects to the cam movement
 	public Transform cameraSway;
-	//New for level 10 - for shake motions and any other camera transformations for FX
+	//For shake motions and any other camera transformations for FX
 	public Transform cameraFX;
 	public Camera gameCamera;
 
@@ -32,7 +31,7 @@ public class CameraManager : MonoBehaviour
 	public float swayZRange;
 	public float swayBaseSpeed;
 	public float swaySpeedRange;
-	//New for level 10, used to initialize shake motions to cam
+	//Used to initialize shake motions to cam
 	public bool triggerShake;
 	public Vector3 shakeRotLimits;
 	public float shakeXFormIntensity;
@@ -41,7 +40,6 @@ public class CameraManager : MonoBehaviour
 	public float shakeMotionDecay;
 	public float returnShakeDivision;
 	public bool shakingCam;
-	//New for level 14
 	public ParticleSystem rainParticles;
 	public ParticleSystem dropletParticles;
 
@@ -49,7 +47,6 @@ public class CameraManager : MonoBehaviour
 	bool instActive = false;
 	bool returnXForm;
 	bool finalOrbit = false;
-	//New for level 10
 	float curShakeSpeed;
 	//These store the amount of increased camera zoom and the goals for the orbit, sway, and cam transform effects
 	float motionOffset = 0f;
@@ -64,13 +61,13 @@ public class CameraManager : MonoBehaviour
 	Transform toFollow;
 
 
-	//New for level 10, script is unique in scene
+	//Script is unique in scene
 	void Awake()
 	{
 		Inst = this;
 	}
 
-	//New for level 10, method used to reset camera for restart of level
+	//Method used to reset camera for restart of level
 	//All the camera location, rotation, FX properties, sway are reset
 	public void cameraReset()
 	{
@@ -168,7 +165,6 @@ public class CameraManager : MonoBehaviour
 			// The follow target is taken from the launching state. The playing and winning code
 			// and cameraReset read toFollow without a null check, so launching must come first.
 			toFollow = PlayerManager.Inst.followJoint;
-			//New for level 14
 			launched = true;
         }
 
@@ -200,7 +196,7 @@ public class CameraManager : MonoBehaviour
 			}
 
 
-			//New for level 14 - Minimap camera is disabled while game is running, game cam is on
+			//Minimap camera is disabled while game is running, game cam is on
 			if(!gameCamera.enabled)
             {
 				gameCamera.enabled = true;
@@ -210,7 +206,7 @@ public class CameraManager : MonoBehaviour
                 }
             }
 
-			//New for level 10, if prompted - do shaking motions on virtual camera
+			//If prompted - do shaking motions on virtual camera
 			doShakeMotion();
 			if (shakeCurPos != cameraFX.localPosition)
 			{
@@ -242,7 +238,7 @@ public class CameraManager : MonoBehaviour
 				finalOrbitGoal = Quaternion.Euler(new Vector3(0f, cameraOrbit.localEulerAngles.y + UnityEngine.Random.Range(-finalOrbitRange, finalOrbitRange), 0f));
 				finalOrbit = true;
 			}
-			//New for level 12: while the player has not activated the punch - adjust to hit the player from the current pos
+			//While the player has not activated the punch - adjust to hit the player from the current pos
 			//If the player HAS activated the punch - adjust to get the player to be oriented outwards
 			if (!PlayerManager.Inst.punchPrepped)
 			{
@@ -260,7 +256,7 @@ public class CameraManager : MonoBehaviour
 					float newZoomDist = Mathf.Lerp(-cameraZoom.localPosition.z, endZoomDist, endZoomSpeed * Time.deltaTime);
 					cameraZoom.localPosition = new Vector3(0f, 0f, -newZoomDist);
 				}
-				//New for level 12 - do camera shake to indicate the punch impact
+				//Do camera shake to indicate the punch impact
 				doShakeMotion();
 				if (shakeCurPos != cameraFX.localPosition)
 				{
