@@ -81,8 +81,8 @@ public class AltParticles : MonoBehaviour {
 
 				// Steps back from the new position toward the previous one so in-between particles
 				// sit evenly along the path moved this frame.
-				Vector3 task = Vector3.MoveTowards(spawnPos, lastSpawnPos, dist * (i+1));
-				spawnParticle(task);
+				Vector3 gapPos = Vector3.MoveTowards(spawnPos, lastSpawnPos, dist * (i+1));
+				spawnParticle(gapPos);
 				localTime -= spawnTime;
 			}
 			// Consumes one more interval than particles placed here, matching the ceiling count

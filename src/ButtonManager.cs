@@ -465,13 +465,13 @@ public class ButtonManager : MonoBehaviour
 	void hueSlider()
 	{
 		Vector2 thisMouse = Input.mousePosition;
-		Vector2 localHue;
+		Vector2 localPoint;
 
-		if(RectTransformUtility.ScreenPointToLocalPointInRectangle(hueBarXForm, thisMouse, null, out localHue))
+		if(RectTransformUtility.ScreenPointToLocalPointInRectangle(hueBarXForm, thisMouse, null, out localPoint))
 		{
 			// Moves the local x from centre-based to left-edge-based before scaling. With width
 			// 200 and local x -50 that gives 50, and with sliderRange 200 the value is 0.25.
-			float localToSlider = localHue.x + (hueBarXForm.rect.width/2f);
+			float localToSlider = localPoint.x + (hueBarXForm.rect.width/2f);
 			
 			// Clamped to 0..1 so dragging past the ends stops at the ends.
 			UIManager.Inst.sliderX[0] = Mathf.Clamp01(localToSlider/UIManager.Inst.sliderRange);
@@ -493,11 +493,11 @@ public class ButtonManager : MonoBehaviour
 	void saturationSlider()
 	{
 		Vector2 thisMouse = Input.mousePosition;
-		Vector2 localHue;
+		Vector2 localPoint;
 
-		if(RectTransformUtility.ScreenPointToLocalPointInRectangle(saturationBarXForm, thisMouse, null, out localHue))
+		if(RectTransformUtility.ScreenPointToLocalPointInRectangle(saturationBarXForm, thisMouse, null, out localPoint))
 		{
-			float localToSlider = localHue.x + (saturationBarXForm.rect.width/2f);
+			float localToSlider = localPoint.x + (saturationBarXForm.rect.width/2f);
 			
 			UIManager.Inst.sliderX[1] = Mathf.Clamp01(localToSlider/UIManager.Inst.sliderRange);
 		}
@@ -514,11 +514,11 @@ public class ButtonManager : MonoBehaviour
 	void valueSlider()
 	{
 		Vector2 thisMouse = Input.mousePosition;
-		Vector2 localHue;
+		Vector2 localPoint;
 
-		if(RectTransformUtility.ScreenPointToLocalPointInRectangle(valueBarXForm, thisMouse, null, out localHue))
+		if(RectTransformUtility.ScreenPointToLocalPointInRectangle(valueBarXForm, thisMouse, null, out localPoint))
 		{
-			float localToSlider = localHue.x + (valueBarXForm.rect.width/2f);
+			float localToSlider = localPoint.x + (valueBarXForm.rect.width/2f);
 			UIManager.Inst.sliderX[2] = Mathf.Clamp01(localToSlider/UIManager.Inst.sliderRange);
 		}
 	}

@@ -219,8 +219,7 @@ public class EnvMaker : MonoBehaviour
 		}
 		towerTop.position = new Vector3(0f, towerHeightActual, 0f);
 		int randRot1 = pseudoRandom.Next(0, 20);
-		Quaternion spawnRot1 = Quaternion.Euler(new Vector3(0f, randRot1 * 18f, 0f));
-		towerTop.rotation = spawnRot1;
+		towerTop.rotation = Quaternion.Euler(new Vector3(0f, randRot1 * 18f, 0f));
 		
 		// The section templates are scene objects moved out of view after cloning instead of being
 		// disabled.
@@ -305,11 +304,11 @@ public class EnvMaker : MonoBehaviour
 	int randomShift(int range, bool includeZero)
 	{
 		int shift = pseudoRandom.Next(-range, range + 1);
-		int up = pseudoRandom.Next(0, 100);
-		if(up < shiftChance)
-			shift--;
 		int down = pseudoRandom.Next(0, 100);
 		if(down < shiftChance)
+			shift--;
+		int up = pseudoRandom.Next(0, 100);
+		if(up < shiftChance)
 			shift++;
 		if(!includeZero && shift == 0)
 		{
@@ -506,7 +505,7 @@ public class EnvMaker : MonoBehaviour
 					columnEmpty = false;
 			if(columnEmpty)
 			{
-				int tooTall = 0;
+				int wraps = 0;
 				// Starts at a random row and walks down, wrapping to the band top once; after two
 				// wraps the column is skipped because every row in the band is blocked.
 				int fillPlat = pseudoRandom.Next(fillFrom, fillTo);
@@ -516,12 +515,12 @@ public class EnvMaker : MonoBehaviour
 					if(fillPlat < fillFrom)
 					{
 						fillPlat = fillTo - 1;
-						tooTall++;
+						wraps++;
 					}
-					if(tooTall > 1)
+					if(wraps > 1)
 						break;
 				}
-				if(tooTall < 2)
+				if(wraps < 2)
 					platforms[l, fillPlat] = true;
 			}
 		}
@@ -757,8 +756,8 @@ public class EnvMaker : MonoBehaviour
 		float offsetScale = towerOffsetMats[0].GetFloat("_Scale");
 		// The offset is drawn in hundredths over one tiling period: at _Scale 0.5 it falls in
 		// 0..1.99.
-		int offsetScore = Mathf.RoundToInt(100f / offsetScale);
-		float randomOffset = pseudoRandom.Next(0, offsetScore) / 100f;
+		int offsetSteps = Mathf.RoundToInt(100f / offsetScale);
+		float randomOffset = pseudoRandom.Next(0, offsetSteps) / 100f;
 		
 		int grungeIndex = pseudoRandom.Next(0, grungeMats.Length);
 		
@@ -782,9 +781,9 @@ public class EnvMaker : MonoBehaviour
 		if(envType == envTypes.apocalypse)
 		{
 			// When the light reaches its target, a new target is picked near the apocalypse
-			// intensity, making it flicker; this reads envs[3], matching the enum order.
+			// intensity, making it flicker.
 			if(envLight.intensity == apocIntensity)
-				apocIntensity = envs[3].lightIntensity + Random.Range(-apocIntensRange, apocIntensRange);
+				apocIntensity = envs[(int)envTypes.apocalypse].lightIntensity + Random.Range(-apocIntensRange, apocIntensRange);
 			// The exact equality above holds because MoveTowards lands exactly on its target.
 			envLight.intensity = Mathf.MoveTowards(envLight.intensity, apocIntensity, apocChangeSpeed * Time.deltaTime);
 				
@@ -908,9 +907,9 @@ public class EnvMaker : MonoBehaviour
 					// tooth.
 					if(!toothChang)
 					{
-						int forceChance = Random.Range(0, removeableTeeth.Length);
-						removeableTeeth[forceChance].enabled = false;
-						Instantiate(toothFX, removeableTeeth[forceChance].transform.position, removeableTeeth[forceChance].transform.rotation);
+						int forcedTooth = Random.Range(0, removeableTeeth.Length);
+						removeableTeeth[forcedTooth].enabled = false;
+						Instantiate(toothFX, removeableTeeth[forcedTooth].transform.position, removeableTeeth[forcedTooth].transform.rotation);
 					}
 					toothTrigger = false;
 				}

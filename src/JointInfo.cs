@@ -45,7 +45,7 @@ public class JointInfo : MonoBehaviour {
 			PlayerManager.Inst.grabAction (bodyPartID,thisGrab.point,thisCollision.gameObject);
 		} else if (!useGrab || grabID == 0) {
 			if ((grabableLayer.value & colliderLayer) > 0) {
-				ContactPoint thisGrab = thisCollision.contacts[0];
+				ContactPoint thisContact = thisCollision.contacts[0];
 				bool heavy = false;
 				// Only the upward component of the relative velocity counts toward heavy and
 				// super-heavy impacts.
@@ -56,7 +56,7 @@ public class JointInfo : MonoBehaviour {
 				if (thisCollision.relativeVelocity.y > PlayerManager.Inst.impactFXForce) {
 					superHeavy = true;
 				}
-				PlayerManager.Inst.noGrabAction(bodyPartID,thisGrab.point, heavy, superHeavy);
+				PlayerManager.Inst.noGrabAction(bodyPartID,thisContact.point, heavy, superHeavy);
 			}
 		}
 

@@ -748,15 +748,15 @@ public class MapManager : MonoBehaviour
 			Vector3 ourVert = hexes[hexID].verts[i];
 			// The orientation rotates which neighbour slot lies across corner i. In that
 			// neighbour, the matching corner is i+2, and in the next neighbour it is i+4.
-			int nextVert = (5 - hexes[hexID].orientation) + i;
-			if (nextVert >= 6)
+			int nextNeighbour = (5 - hexes[hexID].orientation) + i;
+			if (nextNeighbour >= 6)
 			{
-				nextVert -= 6;
+				nextNeighbour -= 6;
 			}
-			int siblingVert = nextVert + 1;
-			if (siblingVert >= 6)
+			int siblingNeighbour = nextNeighbour + 1;
+			if (siblingNeighbour >= 6)
 			{
-				siblingVert -= 6;
+				siblingNeighbour -= 6;
 			}
 			int nextOppPos = i + 2;
 			if (nextOppPos >= 6)
@@ -768,8 +768,8 @@ public class MapManager : MonoBehaviour
 			{
 				sibOppPos -= 6;
 			}
-			Vector3 vertA = surLocations[nextVert].verts[nextOppPos];
-			Vector3 vertB = surLocations[siblingVert].verts[sibOppPos];
+			Vector3 vertA = surLocations[nextNeighbour].verts[nextOppPos];
+			Vector3 vertB = surLocations[siblingNeighbour].verts[sibOppPos];
 			float xAvg = (ourVert.x + vertA.x + vertB.x) / 3f;
 			float zAvg = (ourVert.z + vertA.z + vertB.z) / 3f;
 			// Only x and z are averaged. Each tile keeps its own height, so seams can step
@@ -961,8 +961,7 @@ public class MapManager : MonoBehaviour
 				string[] locStringSplitLong = locString.Split(' ');
 				for (int i = 0; i < locStringSplitLong.Length; i++)
 				{
-					int tempVal = int.Parse(locStringSplitLong[i]);
-					wonTimes.Add(tempVal);
+					wonTimes.Add(int.Parse(locStringSplitLong[i]));
 				}
 			}
 		}
@@ -983,8 +982,7 @@ public class MapManager : MonoBehaviour
 				string[] locStringSplitLong = locString.Split(' ');
 				for (int i = 0; i < locStringSplitLong.Length; i++)
 				{
-					int tempVal = int.Parse(locStringSplitLong[i]);
-					wonBonus.Add(tempVal);
+					wonBonus.Add(int.Parse(locStringSplitLong[i]));
 				}
 			}
 		}
@@ -1288,8 +1286,7 @@ public class MapManager : MonoBehaviour
 				string[] locStringSplitLong = locString.Split(' ');
 				for (int i = 0; i < locStringSplitLong.Length; i++)
 				{
-					int tempVal = int.Parse(locStringSplitLong[i]);
-					freeTimes.Add(tempVal);
+					freeTimes.Add(int.Parse(locStringSplitLong[i]));
 				}
 			}
 		}
@@ -1301,8 +1298,7 @@ public class MapManager : MonoBehaviour
 				string[] locStringSplitLong = locString.Split(' ');
 				for (int i = 0; i < locStringSplitLong.Length; i++)
 				{
-					int tempVal = int.Parse(locStringSplitLong[i]);
-					freeBonus.Add(tempVal);
+					freeBonus.Add(int.Parse(locStringSplitLong[i]));
 				}
 			}
 		}
@@ -1657,18 +1653,18 @@ public class MapManager : MonoBehaviour
 		placeName += bName1[bName1Num];		
 		// Two to four middle parts: 60% chance of dropping one, 40% chance of adding one, each
 		// drawn separately.
-		int twoOr3 = 2;
+		int bName2Count = 2;
 		int lose3tByChance = hexRandom.Next(0, 100);
 		if (lose3tByChance < 60)
 		{
-			twoOr3--;
+			bName2Count--;
 		}
 		int getExtra2tByChance = hexRandom.Next(0, 100);
 		if (getExtra2tByChance < 40)
 		{
-			twoOr3++;
+			bName2Count++;
 		}
-		for (int i = 0; i < twoOr3; i++)
+		for (int i = 0; i < bName2Count; i++)
 		{
 			int bName2Num = hexRandom.Next(0, bName2.Length);
 			placeName += bName2[bName2Num];
@@ -1763,14 +1759,14 @@ public class MapManager : MonoBehaviour
 					if (GameFlowManager.Inst.freeMode)
 					{
 						currentFreeLoc = currentLoc;
-						string locArray = string.Empty + currentFreeLoc.rLoc + " " + currentFreeLoc.iLPos;
-						PlayerPrefs.SetString("lastFreeLoc", locArray);
+						string locString = string.Empty + currentFreeLoc.rLoc + " " + currentFreeLoc.iLPos;
+						PlayerPrefs.SetString("lastFreeLoc", locString);
 					}
 					else
 					{
 						currentChallLoc = currentLoc;
-						string locArray = string.Empty + currentChallLoc.rLoc + " " + currentChallLoc.iLPos;
-						PlayerPrefs.SetString("lastLoc", locArray);
+						string locString = string.Empty + currentChallLoc.rLoc + " " + currentChallLoc.iLPos;
+						PlayerPrefs.SetString("lastLoc", locString);
 					}
 					makeBoard();
 					if (GameFlowManager.Inst.freeMode)

@@ -175,17 +175,17 @@ public class PlayerManager : MonoBehaviour {		// calculations related to player 
 	void Awake () {
 		Inst = this;		// must go first!!!
 
-		JointInfo[] chunkTemp = GetComponentsInChildren<JointInfo>();		// uses existing joints and scripts unordered, then creates an equal size list which is ordered by bodypartID
-		joints = new JointInfo[chunkTemp.Length];
+		JointInfo[] unorderedJoints = GetComponentsInChildren<JointInfo>();		// uses existing joints and scripts unordered, then creates an equal size list which is ordered by bodypartID
+		joints = new JointInfo[unorderedJoints.Length];
 		pausedVelocities = new Vector3[joints.Length];
 		lastJointPos = new Vector3[joints.Length];
 		// Joints are ordered so that joints[i] has bodyPartID i. If an ID is missing or repeated,
 		// a slot stays null or the last match wins. Index 0 is read as the pelvis, 6 and 9 as the
 		// hands, and 12 and 15 as the feet.
 		for (int i = 0; i < joints.Length; i++) {
-			for (int j = 0; j < chunkTemp.Length; j++) {
-				if (chunkTemp[j].bodyPartID == i) {
-					joints[i] = chunkTemp[j];
+			for (int j = 0; j < unorderedJoints.Length; j++) {
+				if (unorderedJoints[j].bodyPartID == i) {
+					joints[i] = unorderedJoints[j];
 				}
 			}
 		}
@@ -241,13 +241,13 @@ public class PlayerManager : MonoBehaviour {		// calculations related to player 
 		// Vector3.zero means "not grabbed" for every limb, so a real grab point at the exact world
 		// origin would be read as free.
 		if (grabbedLeftHand == Vector3.zero && grabbedRightHand == Vector3.zero && grabbedLeftFoot == Vector3.zero && grabbedRightFoot == Vector3.zero && !unconscious && !timeEnd) {			// only adds new force if no hand or foot is grabbing
-			Vector3 temp = joints[6].jointRB.position - obj.transform.position; 
+			Vector3 objToHand = joints[6].jointRB.position - obj.transform.position; 
 			// The minus sign turns the away-from-contact vector back toward the object, so the
 			// hands are pulled in toward it.
-			joints[6].jointRB.AddForce(-temp.normalized * reachForce);		// creates a radial force pushing the player away from contact point
+			joints[6].jointRB.AddForce(-objToHand.normalized * reachForce);		// creates a radial force pushing the player away from contact point
 
-			temp = joints[9].jointRB.position - obj.transform.position;
-			joints[9].jointRB.AddForce(-temp.normalized * reachForce);
+			objToHand = joints[9].jointRB.position - obj.transform.position;
+			joints[9].jointRB.AddForce(-objToHand.normalized * reachForce);
 		}
 	}
 
@@ -273,18 +273,18 @@ public class PlayerManager : MonoBehaviour {		// calculations related to player 
 						// Collecting a bonus raises the stored bonus by one, capped at 12, then
 						// adds the whole new bonus to jumps. With bonus 2 before pickup, the bonus
 						// becomes 3 and jumps rises by 3.
-						int temp = freeBonusJumps + 1;
-						if (temp > 12) {
-							temp = 12;
+						int newBonus = freeBonusJumps + 1;
+						if (newBonus > 12) {
+							newBonus = 12;
 						}
-						freeBonusJumps = temp;
+						freeBonusJumps = newBonus;
 						jumps += freeBonusJumps;
 					} else {
-						int temp = bonusJumps + 1;
-						if (temp > 12) {
-							temp = 12;
+						int newBonus = bonusJumps + 1;
+						if (newBonus > 12) {
+							newBonus = 12;
 						}
-						bonusJumps = temp;
+						bonusJumps = newBonus;
 						jumps += bonusJumps;
 					}
 					EnvMaker.Inst.inGameBonuses[thisPos].active = false;
@@ -1031,7 +1031,6 @@ public class PlayerManager : MonoBehaviour {		// calculations related to player 
 
 
 	void inMotionForces () {		// called during physics update - applies ongoing forces - only when inMotion
-		float distY = joints[0].jointRB.position.y;
 		// The X and Y components are zero. Z holds how far the pelvis's squared XZ distance
 		// exceeds towerRadius squared, and only a positive result pushes along orient forward.
 		Vector3 centreForVec = new Vector3(0, 0, (new Vector3(joints[0].jointRB.position.x, 0, joints[0].jointRB.position.z).sqrMagnitude - towerRadius * towerRadius));		// only do this lot if xz radius > tower radius

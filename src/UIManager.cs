@@ -1512,10 +1512,10 @@ public class UIManager : MonoBehaviour {
 			getPrefs();
 			titleUI.enabled = true;
 			mainUI.enabled = true;
-			// h is the screen width in canvas units. The sliders get that width minus 120, and the
-			// top stats are split into two halves of hh.
-			float h = Screen.width/mainUI.scaleFactor;
-			float hh = h/2;
+			// The sliders get the screen width in canvas units minus 120, and the top stats are
+			// split into two halves of that width.
+			float canvasWidth = Screen.width/mainUI.scaleFactor;
+			float halfCanvasWidth = canvasWidth/2;
 			halfSliderSize = sliderSize/2;
 			// -1 is never a slider fraction, so the first changeColours call always draws.
 			lastSliderX = new float[]{-1,-1,-1};
@@ -1528,16 +1528,16 @@ public class UIManager : MonoBehaviour {
 			// -1 forces changeColours to set up sliders and markers on its first run.
 			lastActiveColour = -1;
 			progressJoint = PlayerManager.Inst.followJoint;
-			sliderRange = h - (120);
+			sliderRange = canvasWidth - (120);
 			
-			leftBG.offsetMax = new Vector2(-h * 0.39f,390);
+			leftBG.offsetMax = new Vector2(-canvasWidth * 0.39f,390);
 			leftBG.offsetMin = new Vector2(0,-40);
-			topStats[0].sizeDelta = new Vector2(hh,0);
-			topStats[1].sizeDelta = new Vector2(hh,0);
-			topStats[2].offsetMax = new Vector2(h,topStats[2].offsetMax.y);
-			topStats[2].offsetMin = new Vector2(hh,topStats[2].offsetMin.y);
-			topStats[3].offsetMax = new Vector2(h,topStats[3].offsetMax.y);
-			topStats[3].offsetMin = new Vector2(hh,topStats[3].offsetMin.y);
+			topStats[0].sizeDelta = new Vector2(halfCanvasWidth,0);
+			topStats[1].sizeDelta = new Vector2(halfCanvasWidth,0);
+			topStats[2].offsetMax = new Vector2(canvasWidth,topStats[2].offsetMax.y);
+			topStats[2].offsetMin = new Vector2(halfCanvasWidth,topStats[2].offsetMin.y);
+			topStats[3].offsetMax = new Vector2(canvasWidth,topStats[3].offsetMax.y);
+			topStats[3].offsetMin = new Vector2(halfCanvasWidth,topStats[3].offsetMin.y);
 			
 			optionsUI.enabled = false;
 			statsDisplay.SetActive(true);
@@ -1588,8 +1588,8 @@ public class UIManager : MonoBehaviour {
 		topLightTimer += Time.deltaTime;
 		if (topLightTimer > topLightTime) {
 			// Each topLightTime the light is on or off with even odds.
-			int seed = UnityEngine.Random.Range(0,100);
-			if (seed < 50) {
+			int roll = UnityEngine.Random.Range(0,100);
+			if (roll < 50) {
 				topLight.sprite = topLightOnOff[0];
 			}
 			else {
